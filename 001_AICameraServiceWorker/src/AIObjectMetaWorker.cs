@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Xml;
+using CommonLibrary;
 using VideoOS.Platform;
 using VideoOS.Platform.Data;
 using VideoOS.Platform.Download;

@@ -1,6 +1,6 @@
 using System;
 
-namespace AICameraServiceWorker
+namespace CommonLibrary
 {
     /// <summary>
     /// The field list above counts bits from the most significant end. In shift terms, Version sits
