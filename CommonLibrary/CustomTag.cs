@@ -245,6 +245,46 @@ namespace CommonLibrary
             }
             return 0;
         }
+
+        /// <summary>
+        /// A copy whose fields no later SetUInt64 on this instance changes.
+        /// </summary>
+        public person_v1 Copy()
+        {
+            return (person_v1)MemberwiseClone();
+        }
+
+        // Decoded flags, by the index comments above: 1 and 2 are the two known values of a field.
+        public bool isMale => Gender == 2;
+        public bool isFemale => Gender == 1;
+        public bool isUpLong => UpLen == 1;
+        public bool isUpShort => UpLen == 2;
+        public bool isLowLong => LowLen == 1;
+        public bool isLowShort => LowLen == 2;
+        public bool isHat => Hat == 1;
+        public bool isNoHat => Hat == 2;
+        public bool isBag => Bag == 1;
+        public bool isNoBag => Bag == 2;
+
+        // A garment has a colour when either of its two colour fields holds that colour's index.
+        public bool isUpBlack => UpColor1 == GetColorIdx("Black") || UpColor2 == GetColorIdx("Black");
+        public bool isUpGray => UpColor1 == GetColorIdx("Gray") || UpColor2 == GetColorIdx("Gray");
+        public bool isUpWhite => UpColor1 == GetColorIdx("White") || UpColor2 == GetColorIdx("White");
+        public bool isUpRed => UpColor1 == GetColorIdx("Red") || UpColor2 == GetColorIdx("Red");
+        public bool isUpOrange => UpColor1 == GetColorIdx("Orange") || UpColor2 == GetColorIdx("Orange");
+        public bool isUpYellow => UpColor1 == GetColorIdx("Yellow") || UpColor2 == GetColorIdx("Yellow");
+        public bool isUpGreen => UpColor1 == GetColorIdx("Green") || UpColor2 == GetColorIdx("Green");
+        public bool isUpBlue => UpColor1 == GetColorIdx("Blue") || UpColor2 == GetColorIdx("Blue");
+        public bool isUpPurple => UpColor1 == GetColorIdx("Purple") || UpColor2 == GetColorIdx("Purple");
+        public bool isLowBlack => LowColor1 == GetColorIdx("Black") || LowColor2 == GetColorIdx("Black");
+        public bool isLowGray => LowColor1 == GetColorIdx("Gray") || LowColor2 == GetColorIdx("Gray");
+        public bool isLowWhite => LowColor1 == GetColorIdx("White") || LowColor2 == GetColorIdx("White");
+        public bool isLowRed => LowColor1 == GetColorIdx("Red") || LowColor2 == GetColorIdx("Red");
+        public bool isLowOrange => LowColor1 == GetColorIdx("Orange") || LowColor2 == GetColorIdx("Orange");
+        public bool isLowYellow => LowColor1 == GetColorIdx("Yellow") || LowColor2 == GetColorIdx("Yellow");
+        public bool isLowGreen => LowColor1 == GetColorIdx("Green") || LowColor2 == GetColorIdx("Green");
+        public bool isLowBlue => LowColor1 == GetColorIdx("Blue") || LowColor2 == GetColorIdx("Blue");
+        public bool isLowPurple => LowColor1 == GetColorIdx("Purple") || LowColor2 == GetColorIdx("Purple");
     }
 
 
