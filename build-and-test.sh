@@ -7,5 +7,5 @@ if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete xvfb
 fi
 dotnet build AICameraServiceWorker.sln
-xvfb-run -a mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
+timeout 600 xvfb-run -a mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
   tests/bin/Debug/net48/Tests.dll -noshadow

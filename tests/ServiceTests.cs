@@ -55,7 +55,7 @@ namespace Tests
             // end without opening a dialog of its own.
             RunMainWith(() =>
             {
-                Thread second = new Thread(RunMain);
+                Thread second = new Thread(RunMain) { IsBackground = true };
                 second.Start();
                 secondEnded = second.Join(5000);
                 foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
