@@ -267,24 +267,29 @@ namespace CommonLibrary
         public bool isNoBag => Bag == 2;
 
         // A garment has a colour when either of its two colour fields holds that colour's index.
-        public bool isUpBlack => UpColor1 == GetColorIdx("Black") || UpColor2 == GetColorIdx("Black");
-        public bool isUpGray => UpColor1 == GetColorIdx("Gray") || UpColor2 == GetColorIdx("Gray");
-        public bool isUpWhite => UpColor1 == GetColorIdx("White") || UpColor2 == GetColorIdx("White");
-        public bool isUpRed => UpColor1 == GetColorIdx("Red") || UpColor2 == GetColorIdx("Red");
-        public bool isUpOrange => UpColor1 == GetColorIdx("Orange") || UpColor2 == GetColorIdx("Orange");
-        public bool isUpYellow => UpColor1 == GetColorIdx("Yellow") || UpColor2 == GetColorIdx("Yellow");
-        public bool isUpGreen => UpColor1 == GetColorIdx("Green") || UpColor2 == GetColorIdx("Green");
-        public bool isUpBlue => UpColor1 == GetColorIdx("Blue") || UpColor2 == GetColorIdx("Blue");
-        public bool isUpPurple => UpColor1 == GetColorIdx("Purple") || UpColor2 == GetColorIdx("Purple");
-        public bool isLowBlack => LowColor1 == GetColorIdx("Black") || LowColor2 == GetColorIdx("Black");
-        public bool isLowGray => LowColor1 == GetColorIdx("Gray") || LowColor2 == GetColorIdx("Gray");
-        public bool isLowWhite => LowColor1 == GetColorIdx("White") || LowColor2 == GetColorIdx("White");
-        public bool isLowRed => LowColor1 == GetColorIdx("Red") || LowColor2 == GetColorIdx("Red");
-        public bool isLowOrange => LowColor1 == GetColorIdx("Orange") || LowColor2 == GetColorIdx("Orange");
-        public bool isLowYellow => LowColor1 == GetColorIdx("Yellow") || LowColor2 == GetColorIdx("Yellow");
-        public bool isLowGreen => LowColor1 == GetColorIdx("Green") || LowColor2 == GetColorIdx("Green");
-        public bool isLowBlue => LowColor1 == GetColorIdx("Blue") || LowColor2 == GetColorIdx("Blue");
-        public bool isLowPurple => LowColor1 == GetColorIdx("Purple") || LowColor2 == GetColorIdx("Purple");
+        public bool isUpBlack => HasColor(UpColor1, UpColor2, "Black");
+        public bool isUpGray => HasColor(UpColor1, UpColor2, "Gray");
+        public bool isUpWhite => HasColor(UpColor1, UpColor2, "White");
+        public bool isUpRed => HasColor(UpColor1, UpColor2, "Red");
+        public bool isUpOrange => HasColor(UpColor1, UpColor2, "Orange");
+        public bool isUpYellow => HasColor(UpColor1, UpColor2, "Yellow");
+        public bool isUpGreen => HasColor(UpColor1, UpColor2, "Green");
+        public bool isUpBlue => HasColor(UpColor1, UpColor2, "Blue");
+        public bool isUpPurple => HasColor(UpColor1, UpColor2, "Purple");
+        public bool isLowBlack => HasColor(LowColor1, LowColor2, "Black");
+        public bool isLowGray => HasColor(LowColor1, LowColor2, "Gray");
+        public bool isLowWhite => HasColor(LowColor1, LowColor2, "White");
+        public bool isLowRed => HasColor(LowColor1, LowColor2, "Red");
+        public bool isLowOrange => HasColor(LowColor1, LowColor2, "Orange");
+        public bool isLowYellow => HasColor(LowColor1, LowColor2, "Yellow");
+        public bool isLowGreen => HasColor(LowColor1, LowColor2, "Green");
+        public bool isLowBlue => HasColor(LowColor1, LowColor2, "Blue");
+        public bool isLowPurple => HasColor(LowColor1, LowColor2, "Purple");
+
+        private bool HasColor(ulong color1, ulong color2, string color)
+        {
+            return color1 == GetColorIdx(color) || color2 == GetColorIdx(color);
+        }
     }
 
 

@@ -60,7 +60,7 @@ namespace VideoOS.Platform
         {
             Folder = folder;
             Name = Path.GetFileName(folder);
-            FQID = new FQID { Kind = kind, ServerId = new ServerId { SiteFolder = Configuration.Instance.SiteFolder } };
+            FQID = new FQID { Kind = kind };
             if (kind == VideoOS.Platform.Kind.Folder)
                 _children = ReadFolders(folder);
         }
