@@ -154,9 +154,11 @@ namespace Tests
         [InlineData("Top-Color", "Red", "0 2")]
         [InlineData("Top-Color", "Blue", "2")]
         [InlineData("Top-Color", "Blue,White", "1 2")]
+        [InlineData("Top-Color", "Blue, White", "1 2")]
         [InlineData("Top-Color", "-", "0 1 2")]
         [InlineData("Bottom-Color", "Black", "0 2")]
         [InlineData("Bottom-Color", "Gray", "1 2")]
+        [InlineData("Bottom-Color", "Gray, Black", "0 1 2")]
         public void AFilterKeepsOnlyTheEventsThatMatchIt(string filter, string value, string expected)
         {
             string[] tags = { "1008240106500000", "1007138209A00000", "1000000000000000" };

@@ -125,10 +125,9 @@ namespace AISearchPerson.SearchAgent
             string[] rgsText1 = null;
             if (pClothingUpColor.Count > 0)
             {
-                // The text is split on bare commas, and each piece is compared exactly to the
-                // localized colour names. "Black, Red" leaves " Red" with a leading space, which
-                // matches nothing. Unknown names are ignored.
-                rgsText1 = (pClothingUpColor[0] as StringFilterValue).Text.Split(',');
+                // The text is split on commas, and each piece, trimmed of spaces, is compared
+                // exactly to the localized colour names. Unknown names are ignored.
+                rgsText1 = Array.ConvertAll((pClothingUpColor[0] as StringFilterValue).Text.Split(','), s => s.Trim());
                 foreach (string i in rgsText1)
                 {
                     // GetText is called again for every piece and every colour. The comparison
@@ -201,7 +200,7 @@ namespace AISearchPerson.SearchAgent
             string[] rgsText2 = null;
             if (pClothingLowColor.Count > 0)
             {
-                rgsText2 = (pClothingLowColor[0] as StringFilterValue).Text.Split(',');
+                rgsText2 = Array.ConvertAll((pClothingLowColor[0] as StringFilterValue).Text.Split(','), s => s.Trim());
                 foreach (string i in rgsText2)
                 {
                     if (i == Language.GetInstance().GetText("IDS_CMS_COLOR_BLACK"))
