@@ -29,7 +29,7 @@ namespace AICameraServiceWorker
         private ConcurrentQueue<AnalyticsEvent> _queueEvent = new ConcurrentQueue<AnalyticsEvent>();
         /// <summary>
         /// Recent boxes keyed by ObjectId and frame ticks. Entries older than 10 seconds behind the
-        /// newest frame are pruned, but only on the path where an object has an ImageRef.
+        /// newest frame are pruned each time a box is added.
         /// </summary>
         List<ObjBoundingBox> lstObjBoundingBox = new List<ObjBoundingBox>();
 
@@ -89,7 +89,7 @@ namespace AICameraServiceWorker
                 // Which is in this case specified by the driver device (type string) by extension
                 string contentString = e.Content.GetMetadataString();
 
-                nRcv++;
+                System.Threading.Interlocked.Increment(ref nRcv);
 
                 //
                 // 실제로 확인해보니 AI 가 아닌 것 전송 로그로 들어오는 것도 있는데 그건 "tt:VideoAnalytics" 가 없다.
@@ -99,7 +99,7 @@ namespace AICameraServiceWorker
                     // Only packets that contain a tt:VideoAnalytics element are queued. Other
                     // metadata on the same stream lacks it and is dropped here.
                     _queueXml.Enqueue(contentString);
-                    nSend++;
+                    System.Threading.Interlocked.Increment(ref nSend);
                 }
             }
         }
@@ -266,6 +266,9 @@ namespace AICameraServiceWorker
             objBoundingBox.bottom += 0.5;
             //
             lstObjBoundingBox.Add(objBoundingBox);
+            // Boxes whose frame time is more than 10 seconds before this frame are dropped.
+            long expireTicks = xmlTimeUtc.AddSeconds(-10).Ticks;
+            lstObjBoundingBox.RemoveAll(x => x.Ticks < expireTicks);
 
 
             //
@@ -338,10 +341,6 @@ namespace AICameraServiceWorker
             }
 
 			lstObjBoundingBox.RemoveAll(x => x.ObjectId == objId);
-
-            // Boxes whose frame time is more than 10 seconds before this frame are dropped.
-            long expireTicks = xmlTimeUtc.AddSeconds(-10).Ticks;
-            lstObjBoundingBox.RemoveAll(x => x.Ticks < expireTicks);
 
 			if (bDebugLog) Debug.WriteLine("  BBox Count : " + lstObjBoundingBox.Count + ", imgRefUtcTick : " + imgRefUtcTick);
 

@@ -69,8 +69,9 @@ namespace AICameraServiceWorker
                         Application.Run();
                     }
                 }
-                catch (System.Exception)
+                catch (System.Exception exp)
                 {
+                    System.Diagnostics.Debug.WriteLine("@Main : " + exp.Message + ", StackTrace : " + exp.StackTrace);
                 }
             }
 

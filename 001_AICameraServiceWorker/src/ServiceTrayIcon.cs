@@ -36,9 +36,11 @@ namespace AICameraServiceWorker
 
         public void Dispose()
         {
-            // Only signals the loops to end; the threads are not joined and may still be in one
-            // pass when the servers are removed.
+            // Signals the loops to end and waits for the pass they are in before the servers are
+            // removed.
             _stop = true;
+            _threadXmlParse?.Join();
+            _threadEventSend?.Join();
             dispTimer.Stop();
             dispTimer.Dispose();
             m_NotifyIcon.Dispose();
@@ -83,10 +85,8 @@ namespace AICameraServiceWorker
 
             foreach(AIObjectMetaWorker worker in lstAIObjectMetaWorker)
             {
-                nRcvDisplay += worker.nRcv;
-                nSendDisplay += worker.nSend;
-                worker.nRcv = 0;
-                worker.nSend = 0;
+                nRcvDisplay += Interlocked.Exchange(ref worker.nRcv, 0);
+                nSendDisplay += Interlocked.Exchange(ref worker.nSend, 0);
             }
 
             // NotifyIcon.Text is limited to 63 characters in .NET Framework, so a longer title
