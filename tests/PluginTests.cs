@@ -62,7 +62,7 @@ namespace Tests
             string.Join("; ", result.GetResultPropertiesAsync(CancellationToken.None).Result.Select(property => property.Name + ": " + property.Value));
 
         [Fact]
-        public void Job8_ThePluginDefinitionRegistersTheAgentWhoseInitBuildsTheLocalizedCategory()
+        public void ThePluginDefinitionRegistersTheAgentWhoseInitBuildsTheLocalizedCategory()
         {
             PersonSearchAgentPlugin agent = LoadAgent();
             agent.CreateSearchDefinition(SearchScope.All);
@@ -78,7 +78,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job9_SearchReportsEachMatchingPersonEventOfTheCamerasAtOnce()
+        public void SearchReportsEachMatchingPersonEventOfTheCamerasAtOnce()
         {
             List<Item> cameras = LogInToEvents(
                 Line("Cam1", "Person", Time, "1008200000000000"),
@@ -97,7 +97,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job10_AResultShowsItsAttributesAsLocalizedProperties()
+        public void AResultShowsItsAttributesAsLocalizedProperties()
         {
             List<Item> cameras = LogInToEvents(Line("Cam1", "Person", Time, "1007138209800000"));
             SearchResultData result = Search(LoadAgent().CreateSearchDefinition(SearchScope.All), cameras, Time, Time).Single().Single();

@@ -47,7 +47,7 @@ namespace Tests
         private static AnalyticsEvent[] Events(AIObjectMetaWorker worker) => Get<ConcurrentQueue<AnalyticsEvent>>(worker, "_queueEvent").ToArray();
 
         [Fact]
-        public void Job1_ASecondInstanceEndsAtOnce()
+        public void ASecondInstanceEndsAtOnce()
         {
             System.Environment.SetEnvironmentVariable("VIDEOOS_SITE", null);
             bool secondEnded = false;
@@ -68,7 +68,7 @@ namespace Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void Job2_WithoutALocalSiteTheLoginDialogDecidesWhetherTheProgramGoesOn(bool logIn)
+        public void WithoutALocalSiteTheLoginDialogDecidesWhetherTheProgramGoesOn(bool logIn)
         {
             string site = Create();
             AddCamera(site, "Cam", "");
@@ -97,7 +97,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job3_TheTrayIconShowsTheTitleAndThePerSecondCounts()
+        public void TheTrayIconShowsTheTitleAndThePerSecondCounts()
         {
             string site = Create(copySample: true);
             LogIn(site);
@@ -117,7 +117,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job4_EveryCameraInEveryFolderGetsAMetadataSource()
+        public void EveryCameraInEveryFolderGetsAMetadataSource()
         {
             string site = Create();
             AddCamera(site, "Group/Sub/Cam1", "");
@@ -153,7 +153,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job5_OnlyPacketsWithVideoAnalyticsAreQueued()
+        public void OnlyPacketsWithVideoAnalyticsAreQueued()
         {
             string site = Create();
             AddCamera(site, "Cam", Packet("Entrance/001.xml"), Packet("Entrance/002.xml"), "");
@@ -170,7 +170,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job6_EachObjectWithAnImageRefBecomesAnEventWithItsBoxTypeTagAndTime()
+        public void EachObjectWithAnImageRefBecomesAnEventWithItsBoxTypeTagAndTime()
         {
             DateTime before = DateTime.Now;
             // Two humans: the first without an ImageRef; the second's ImageRef lies 100 ms before the frame.
@@ -188,7 +188,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job7_EachEventIsSentToTheEventServer()
+        public void EachEventIsSentToTheEventServer()
         {
             AIObjectMetaWorker worker = Parse(Packet("Hall/003.xml"), out string site);
             EventHeader header = Events(worker).Single().EventHeader;
