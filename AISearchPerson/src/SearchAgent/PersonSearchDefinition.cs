@@ -51,7 +51,7 @@ namespace AISearchPerson.SearchAgent
             // side is selected; with both or neither selected, that attribute lets every event
             // through.
             bool isMale = false;
-            bool isFeMale = false;
+            bool isFemale = false;
 
             bool isUpLong = false;
             bool isUpShort = false;
@@ -98,7 +98,7 @@ namespace AISearchPerson.SearchAgent
                     }
                     else if (j == PersonGenderFilter.GuidPersonFemale)
                     {
-                        isFeMale = true;
+                        isFemale = true;
                     }
                 }
             }
@@ -286,7 +286,6 @@ namespace AISearchPerson.SearchAgent
             IAlarmClient alarmClient = new AlarmClientManager().GetAlarmClient(EnvironmentManager.Instance.MasterSite.ServerId);
             foreach (Item item in items)
             {
-                IAlarmClient alarmClient2 = alarmClient;
                 int indexFirstResult = 0;
                 // Only the first 10000 events per camera are requested, starting at index 0. Any
                 // events past that in the range are never checked.
@@ -325,7 +324,7 @@ namespace AISearchPerson.SearchAgent
                 };
                 // Events are fetched without checking the cancellation token, so a cancelled
                 // search still runs every camera to the end.
-                VideoOS.Platform.Proxy.Alarm.EventLine[] eventLines = alarmClient2.GetEventLines(indexFirstResult, maxAlarms, filter);
+                VideoOS.Platform.Proxy.Alarm.EventLine[] eventLines = alarmClient.GetEventLines(indexFirstResult, maxAlarms, filter);
                 // One decoder is reused for every event. Each result therefore gets its own Copy,
                 // so later SetUInt64 calls don't change results already reported.
                 person_v1 personData = new person_v1();
@@ -337,9 +336,9 @@ namespace AISearchPerson.SearchAgent
 
                     // Example: with only Male selected, an event is dropped unless its isMale bit
                     // is set. With Male and Female both selected, nothing is dropped.
-                    if (isMale && !isFeMale && !personData.isMale)
+                    if (isMale && !isFemale && !personData.isMale)
                         continue;
-                    if (!isMale && isFeMale && !personData.isFemale)
+                    if (!isMale && isFemale && !personData.isFemale)
                         continue;
 
                     if (isUpLong && !isUpShort && !personData.isUpLong)
@@ -390,7 +389,7 @@ namespace AISearchPerson.SearchAgent
 
                     // Each result covers 3 seconds on either side of the event timestamp, 6
                     // seconds in all.
-                    AISearchPersonResultData obj123 = new AISearchPersonResultData(Guid.NewGuid())
+                    AISearchPersonResultData resultData = new AISearchPersonResultData(Guid.NewGuid())
                     {
                         Item = item,
                         BeginTime = eventLine.Timestamp.AddSeconds(-3),
@@ -404,7 +403,7 @@ namespace AISearchPerson.SearchAgent
                     // search is still running.
                     FireSearchResultsReadyEvent(sessionId, new[]
                     {
-                        obj123
+                        resultData
                     });
                 }
             }
