@@ -114,10 +114,10 @@ namespace AISearchPerson.SearchAgent
             resultProperties.Add(resultProperty6);
 
             // Likelihood is stored in tenths and shown divided by 10; for example 875 is shown as
-            // 87.5. Parsing and formatting both use the current culture.
-            float f = float.Parse(personData.Likelihood.ToString()) / 10;
-            ResultProperty resultProperty9 = new ResultProperty("Likelihood", f.ToString());
-            resultProperties.Add(resultProperty9);
+            // 87.5. Formatting uses the current culture.
+            float likelihood = personData.Likelihood / 10f;
+            ResultProperty resultProperty7 = new ResultProperty("Likelihood", likelihood.ToString());
+            resultProperties.Add(resultProperty7);
 
             return Task.FromResult<ICollection<ResultProperty>>(resultProperties);
         }
