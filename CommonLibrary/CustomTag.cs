@@ -84,44 +84,43 @@ namespace CommonLibrary
         /// </summary>
         public ulong GetUInt64()
         {
-            // Fields are ORed in with shifts. The signed/unsigned casts keep the bit pattern
-            // unchanged.
-            long retVal = 0;
+            // Fields are ORed in with shifts.
+            ulong retVal = 0;
             // VERSION
             ulong bits = (ulong)1 << Version_bitposition;
-            retVal = retVal | (long)bits;
+            retVal = retVal | bits;
             // Likelihood
-            bits = (ulong)Likelihood << Likelihood_bitposition;
-            retVal = retVal | (long)bits;
+            bits = Likelihood << Likelihood_bitposition;
+            retVal = retVal | bits;
             // Gender
-            bits = (ulong)Gender << Gender_bitposition;
-            retVal = retVal | (long)bits;
+            bits = Gender << Gender_bitposition;
+            retVal = retVal | bits;
             // UpColor1
-            bits = (ulong)UpColor1 << UpColor1_bitposition;
-            retVal = retVal | (long)bits;
+            bits = UpColor1 << UpColor1_bitposition;
+            retVal = retVal | bits;
             // UpColor2
-            bits = (ulong)UpColor2 << UpColor2_bitposition;
-            retVal = retVal | (long)bits;
+            bits = UpColor2 << UpColor2_bitposition;
+            retVal = retVal | bits;
             // LowColor1
-            bits = (ulong)LowColor1 << LowColor1_bitposition;
-            retVal = retVal | (long)bits;
+            bits = LowColor1 << LowColor1_bitposition;
+            retVal = retVal | bits;
             // LowColor2
-            bits = (ulong)LowColor2 << LowColor2_bitposition;
-            retVal = retVal | (long)bits;
+            bits = LowColor2 << LowColor2_bitposition;
+            retVal = retVal | bits;
             // UpLen
-            bits = (ulong)UpLen << UpLen_bitposition;
-            retVal = retVal | (long)bits;
+            bits = UpLen << UpLen_bitposition;
+            retVal = retVal | bits;
             // LowLen
-            bits = (ulong)LowLen << LowLen_bitposition;
-            retVal = retVal | (long)bits;
+            bits = LowLen << LowLen_bitposition;
+            retVal = retVal | bits;
             // Hat
-            bits = (ulong)Hat << Hat_bitposition;
-            retVal = retVal | (long)bits;
+            bits = Hat << Hat_bitposition;
+            retVal = retVal | bits;
             // Bag
-            bits = (ulong)Bag << Bag_bitposition;
-            retVal = retVal | (long)bits;
+            bits = Bag << Bag_bitposition;
+            retVal = retVal | bits;
 
-            return (ulong)retVal;
+            return retVal;
         }
         /// <summary>
         /// The inverse of GetUInt64. Each field is shifted down and masked to its width. Version
@@ -338,24 +337,24 @@ namespace CommonLibrary
         public ulong GetUInt64()
         {
             // Version is always written as 1, and fields are not masked before shifting.
-            long retVal = 0;
+            ulong retVal = 0;
             // VERSION
             ulong bits = (ulong)1 << Version_bitposition;
-            retVal = retVal | (long)bits;
+            retVal = retVal | bits;
             // Likelihood
-            bits = (ulong)Likelihood << Likelihood_bitposition;
-            retVal = retVal | (long)bits;
+            bits = Likelihood << Likelihood_bitposition;
+            retVal = retVal | bits;
             // Type 4bit
-            bits = (ulong)Type << Type_bitposition;
-            retVal = retVal | (long)bits;
+            bits = Type << Type_bitposition;
+            retVal = retVal | bits;
             // Color1 4bit
-            bits = (ulong)Color1 << Color1_bitposition;
-            retVal = retVal | (long)bits;
+            bits = Color1 << Color1_bitposition;
+            retVal = retVal | bits;
             // Color2 4bit
-            bits = (ulong)Color2 << Color2_bitposition;
-            retVal = retVal | (long)bits;
+            bits = Color2 << Color2_bitposition;
+            retVal = retVal | bits;
 
-            return (ulong)retVal;
+            return retVal;
         }
         public void SetUInt64(ulong customTag)
         {
@@ -502,27 +501,27 @@ namespace CommonLibrary
         public ulong GetUInt64()
         {
             // Version is always written as 1, and fields are not masked before shifting.
-            long retVal = 0;
+            ulong retVal = 0;
             // VERSION
             ulong bits = (ulong)1 << Version_bitposition;
-            retVal = retVal | (long)bits;
+            retVal = retVal | bits;
             // Likelihood
-            bits = (ulong)Likelihood << Likelihood_bitposition;
-            retVal = retVal | (long)bits;
+            bits = Likelihood << Likelihood_bitposition;
+            retVal = retVal | bits;
             // Gender
-            bits = (ulong)Gender << Gender_bitposition;
-            retVal = retVal | (long)bits;
+            bits = Gender << Gender_bitposition;
+            retVal = retVal | bits;
             // Age
-            bits = (ulong)Age << Age_bitposition;
-            retVal = retVal | (long)bits;
+            bits = Age << Age_bitposition;
+            retVal = retVal | bits;
             // Hat
-            bits = (ulong)Hat << Hat_bitposition;
-            retVal = retVal | (long)bits;
+            bits = Hat << Hat_bitposition;
+            retVal = retVal | bits;
             // Glass
-            bits = (ulong)Glass << Glass_bitposition;
-            retVal = retVal | (long)bits;
+            bits = Glass << Glass_bitposition;
+            retVal = retVal | bits;
 
-            return (ulong)retVal;
+            return retVal;
         }
         public void SetUInt64(ulong customTag)
         {
@@ -612,15 +611,15 @@ namespace CommonLibrary
         public ulong GetUInt64()
         {
             // Version is always written as 1.
-            long retVal = 0;
+            ulong retVal = 0;
             // VERSION
             ulong bits = (ulong)1 << Version_bitposition;
-            retVal = retVal | (long)bits;
+            retVal = retVal | bits;
             // Likelihood
-            bits = (ulong)Likelihood << Likelihood_bitposition;
-            retVal = retVal | (long)bits;
+            bits = Likelihood << Likelihood_bitposition;
+            retVal = retVal | bits;
 
-            return (ulong)retVal;
+            return retVal;
         }
 
         public void SetUInt64(ulong customTag)
