@@ -175,10 +175,10 @@ namespace AICameraServiceWorker
 				//
 				XmlNode videoAnalyticsNode = root.SelectSingleNode("//tt:VideoAnalytics/tt:Frame", nsmgr);
                 //
-                DateTime dateTimeUtcNow = DateTime.Parse(videoAnalyticsNode.Attributes["UtcTime"].Value);
+                DateTime dateTimeFrame = DateTime.Parse(videoAnalyticsNode.Attributes["UtcTime"].Value);
                 // Frame time as UTC. It is the reference for ImageRef offsets and for the
                 // 10-second expiry of stored boxes.
-                DateTime xmlTimeUtc = dateTimeUtcNow.ToUniversalTime();
+                DateTime xmlTimeUtc = dateTimeFrame.ToUniversalTime();
 
 
 
